@@ -42,9 +42,9 @@ namespace Paint_Installer.Tests
         public void InstallMergesRenumbersAndKeepsOtherSections()
         {
             string cfg = Write("aircraft.cfg",
-                "// Cessna 172\n[FLTSIM.0]\ntitle=Cessna Skyhawk\ntexture=\n\n[fltsim.1]\ntitle=Cessna Red\ntexture=red\n\n[General]\natc_type=Cessna\n");
+                "// Cessna 172\n[FLTSIM.0]\ntitle=Cessna Skyhawk\ntexture=\nisUserSelectable=1\n\n[fltsim.1]\ntitle = Cessna Red\ntexture=red\n\n[General]\natc_type=Cessna\n");
             string install = Write("install.txt",
-                "Add these to aircraft.cfg\n[fltsim.x]\ntitle=Cessna Blue\ntexture=blue\n[fltsim.x]\ntitle=Cessna Red\ntexture=red2\n");
+                "Add these to aircraft.cfg\n[fltsim.x]\ntitle=Cessna Blue\ntexture=blue\ndescription=ratio 1=1\n[FLTSIM.x]\ntitle=Cessna Red\ntexture=red2\n");
 
             Run(cfg, install);
 
@@ -54,7 +54,9 @@ namespace Paint_Installer.Tests
             int third = result.IndexOf("[fltsim.2]\ntitle=Cessna Blue\n");
             Assert.StartsWith("// Cessna 172\n[fltsim.0]\n", result);
             Assert.True(0 < first && first < second && second < third, result);
+            Assert.Contains("isUserSelectable=1\n", result.Substring(first, second - first));
             Assert.Contains("texture=red2\n", result.Substring(second, third - second));
+            Assert.Contains("description=ratio 1=1\n", result.Substring(third));
             Assert.DoesNotContain("texture=red\n", result);
             Assert.EndsWith("\n[General]\natc_type=Cessna\n", result);
             Assert.DoesNotContain("[fltsim.3]", result);

@@ -104,7 +104,7 @@ namespace Paint_Installer
                 while ((line = installReader.ReadLine()) != null)
                 {
                     line = line.Trim();
-                    if (String.Compare(line, 0, "[fltsim.", 0, 8) == 0)
+                    if (String.Compare(line, 0, "[fltsim.", 0, 8, true) == 0)
                     {
                         // New fltsim entry!
                         if (!currentEntry.Empty)
@@ -200,6 +200,7 @@ namespace Paint_Installer
         public string Atc_id_color;
         public string Prop_anim_ratio;
         public string Atc_model;
+        public List<string> Other_settings;
         public bool Empty;
 
         public FltSimEntry()
@@ -227,6 +228,7 @@ namespace Paint_Installer
             Atc_id_color = "";
             Prop_anim_ratio = "";
             Atc_model = "";
+            Other_settings = new List<string>();
             Empty = true;
         }
 
@@ -239,7 +241,9 @@ namespace Paint_Installer
                 return false;
             }
 
-            string[] vars = line.Split(new char[] {'='});
+            string[] vars = line.Split(new char[] {'='}, 2);
+            vars[0] = vars[0].Trim();
+            vars[1] = vars[1].Trim();
             if (String.Compare(vars[0], "title", true) == 0)
             {
                 Title = vars[1];
@@ -333,6 +337,11 @@ namespace Paint_Installer
             {
                 Atc_model = vars[1];
             }
+            else
+            {
+                // A setting not in the list above; keep it as written.
+                Other_settings.Add(line);
+            }
 
             return true;
         }
@@ -365,6 +374,10 @@ namespace Paint_Installer
                 writer.WriteLine("atc_id_color=" + Atc_id_color);
                 writer.WriteLine("prop_anim_ratio=" + Prop_anim_ratio);
                 writer.WriteLine("atc_model=" + Atc_model);
+                foreach (string setting in Other_settings)
+                {
+                    writer.WriteLine(setting);
+                }
                 writer.WriteLine("");
             }
         }
