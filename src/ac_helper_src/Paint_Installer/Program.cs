@@ -30,7 +30,7 @@ namespace Paint_Installer
                 StreamWriter writer = new StreamWriter(aircraftCfg + ".new");
 
                 bool fltsim = false;
-                bool fltsim0Written = true;
+                bool fltsim0Pending = true;
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
@@ -41,10 +41,10 @@ namespace Paint_Installer
                         if (String.Compare(line, 1, "fltsim.", 0, 7, true) == 0)
                         {
                             // It's a new fltsim entry!
-                            if (fltsim0Written)
+                            if (fltsim0Pending)
                             {
                                 writer.WriteLine("[fltsim.0]");
-                                fltsim0Written = false;
+                                fltsim0Pending = false;
                             }
                             // We don't write the fltsim entries back out; instead we add them to the list.
                             fltsim = true;
